@@ -1,10 +1,8 @@
 using CECommon;
 using CECommon.Interfaces;
-using CECommon.Licensing;
 using CECommon.Settings;
 using CECommon.Structures;
 using CECommon.Structures.Reporting;
-using CECommon.TrainerSupport.Models;
 using CEScriptObjects;
 using System;
 using System.Collections.Generic;
@@ -135,10 +133,10 @@ namespace CEActDocReview
             #endregion
             else if (isInvalid)
             {
-                // StopProcessing fails the batch and, outside the Designer, serialises it for
+                // SendToDocReviewModule fails the batch and, outside the Designer, serialises it for
                 // export. The other action throws instead, with the invalid fields of the batch
                 // first and then those of each document, each document line starting with a space.
-                if (settings.InvalidDocReviewAction == CEActDocReview.Settings.InvalidDocReviewActions.StopProcessing)
+                if (settings.InvalidDocReviewAction == CEActDocReview.Settings.InvalidDocReviewActions.SendToDocReviewModule)
                 {
                     docProcess.Process.ActivityState = ActivityStates.Failed;
                     InitializeScript(baseSettings.Name, docProcess, settings.ProjectId);
