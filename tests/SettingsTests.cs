@@ -1,12 +1,15 @@
 using CEActDocReview.Settings;
 using CEActExtraction.Settings;
 using CECommon.Interfaces;
+using CECommon.Settings;
+using CEScripting;
 using System;
+using System.IO;
 using System.Xml;
 
 namespace CEActDocReview.Tests;
 
-/// <summary>Jobs 10 and 12: a profile saved and loaded as XML, and a field's locator.</summary>
+/// <summary>Jobs 10-12: a profile saved and loaded as XML, its script, and a field's locator.</summary>
 public class SettingsTests
 {
     [Fact]
@@ -70,5 +73,64 @@ public class SettingsTests
         Assert.Equal(stored.Id, field.LocatorId);
         field.Locator = null;
         Assert.Null(field.Locator);
+    }
+
+    [Fact]
+    public void ProfileScriptTravelsWithItsPasteLogic()
+    {
+        const string folder = DocReviewSettings.FolderName;
+        Scripting.ScriptFolder = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            const string script = "public class Invoices : CEScriptObjects.ValidationScriptBase { }";
+            Scripting.OverwriteDocument(folder, "Invoices", script);
+            var profile = new DocReviewSettings { Name = "Invoices" };
+            profile.StoreItems();
+            Assert.Equal(script, profile.StoredScript);
+
+            profile.Name = "Credits";
+            profile.UpdateFromStored(RulePasteLogic.AddWithNewName);
+            Assert.Equal(script.Replace("Invoices", "Credits"), Scripting.DocumentLoadAndGetText("Credits", folder));
+            profile.Name = "Copies";
+            profile.UpdateFromStored(RulePasteLogic.AddWithSameName);
+            Assert.Equal(script, Scripting.DocumentLoadAndGetText("Copies", folder));
+            profile.StoredScript = "// overwritten";
+            profile.UpdateFromStored(RulePasteLogic.Overwrite);
+            profile.StoredScript = "// skipped";
+            profile.UpdateFromStored(RulePasteLogic.Skip);
+            Assert.Equal("// overwritten", Scripting.DocumentLoadAndGetText("Copies", folder));
+
+            profile.UnStoreItems();
+            profile.UpdateFromStored(RulePasteLogic.Overwrite);
+            Assert.Null(Scripting.DocumentLoadAndGetText("Copies", folder));
+        }
+        finally
+        {
+            Directory.Delete(Scripting.ScriptFolder, true);
+        }
+    }
+
+    [Fact]
+    public void NameChangesOnlyToAFreeValidClassNameAndFieldsAreRemovedByExactName()
+    {
+        Scripting.ScriptFolder = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            Scripting.OverwriteDocument(DocReviewSettings.FolderName, "Invoices", "");
+            var profile = new DocReviewSettings { Name = "Credits", DocReviewFields = [new() { Name = "A" }, new() { Name = "B" }] };
+            profile.NameNoScriptUpdate = "INVOICES";
+            profile.NameNoScriptUpdate = "1st";
+            Assert.Equal("Credits", profile.Name);
+            profile.NameNoScriptUpdate = "Orders";
+            Assert.Equal("Orders", profile.Name);
+
+            profile.RemoveDocumentField("B");
+            Assert.Equal("A", Assert.Single(profile.DocReviewFields).Name);
+            Assert.Throws<InvalidOperationException>(() => profile.RemoveDocumentField("a"));
+        }
+        finally
+        {
+            Directory.Delete(Scripting.ScriptFolder, true);
+        }
     }
 }
