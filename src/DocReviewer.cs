@@ -72,7 +72,7 @@ namespace CEActDocReview
             var dAll = docProcess.CurrentExportDocuments.Where(p => p.ExtractionResults != null).Count();
             foreach (var doc in docProcess.CurrentExportDocuments.Where(p => p.ExtractionResults != null))
             {
-                progress.Report(new ProgressMessage($"-- Docreviewing document ({dCount} of {dAll}) : {System.IO.Path.GetFileName(doc.Media.FirstOrDefault().FileName)}", processId, ProgressTypes.Normal));
+                progress.Report(new ProgressMessage($"-- Docreviewing document ({dCount} of {dAll}) : {System.IO.Path.GetFileName(doc.Media.FirstOrDefault()?.FileName)}", processId, ProgressTypes.Normal));
                 var profile = settings;
                 if (profile is CEActDocReview.Settings.DocReviewSettings sProfile)
                 {
@@ -135,7 +135,7 @@ namespace CEActDocReview
             {
                 // SendToDocReviewModule fails the batch and, outside the Designer, serialises it for
                 // export. The other action throws instead, with the invalid fields of the batch
-                // first and then those of each document, each document line starting with a space.
+                // first and then those of each reviewed document, each document line starting with a space.
                 if (settings.InvalidDocReviewAction == CEActDocReview.Settings.InvalidDocReviewActions.SendToDocReviewModule)
                 {
                     docProcess.Process.ActivityState = ActivityStates.Failed;
@@ -152,7 +152,7 @@ namespace CEActDocReview
                     {
                         sb.AppendLine($"{field.ExtractionField.Name} : {field.ErrDescription}");
                     }
-                    foreach (var doc in docProcess.CurrentExportDocuments)
+                    foreach (var doc in docProcess.CurrentExportDocuments.Where(p => p.ExtractionResults != null))
                     {
                         foreach (var field in doc.ExtractionResults.Results.Where(p => !p.IsValidationValid && !p.IsValidationAlwaysValid))
                         {

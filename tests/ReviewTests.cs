@@ -151,7 +151,7 @@ public sealed class ReviewTests : IDisposable
     [Fact]
     public void InvalidBatchForTheErrorFlowThrowsWithTheInvalidFieldsOfTheBatchThenOfEachDocument()
     {
-        var batch = Batch(Doc("ok"), Doc("failed", external: false));
+        var batch = Batch(Doc("ok"), Doc("failed", external: false), new WorkflowDocument { StoredFullName = "not extracted" });
         batch.ExtractionResults.Results.Add(Field("Period", false));
         batch.ExtractionResults.Results.Add(new ExtractionResult { ExtractionField = new() { Name = "Always" }, IsValidationAlwaysValid = true });
 
