@@ -11,7 +11,7 @@ using System.Xml;
 
 namespace CEActDocReview.Settings
 {
-    [global::System.Serializable]
+    [Serializable]
     public class DocReviewSettings : SettingsProfile, IScriptObject
     {
         public const string FolderName = "DocReview";
@@ -169,7 +169,7 @@ namespace CEActDocReview.Settings
             }
             // The Fields element is always written, even when empty. Fields marked as default
             // settings are left out, so they are not restored on load.
-            var fields = (XmlNode)xml.CreateElement("Fields");
+            var fields = xml.CreateElement("Fields");
             element.AppendChild(fields);
             foreach (var field in DocReviewFields.Where(p => !p.IsDefaultSettings))
             {
