@@ -247,7 +247,7 @@ namespace CEActDocReview
             try
             {
                 string sourceFile = "";
-                Aspose.Pdf.Document? tempDoc = null;
+                Aspose.Pdf.Document tempDoc = null;
                 if (medium.FileName.EndsWith(".tmp"))
                     sourceFile = medium.FileName;
                 else
