@@ -73,8 +73,7 @@ namespace CEActDocReview
             foreach (var doc in docProcess.CurrentExportDocuments.Where(p => p.ExtractionResults != null))
             {
                 progress.Report(new ProgressMessage($"-- Docreviewing document ({dCount} of {dAll}) : {System.IO.Path.GetFileName(doc.Media.FirstOrDefault()?.FileName)}", processId, ProgressTypes.Normal));
-                var profile = settings;
-                if (profile is CEActDocReview.Settings.DocReviewSettings sProfile)
+                if (settings is CEActDocReview.Settings.DocReviewSettings sProfile)
                 {
                     // Each reviewed document must have exactly one medium, and outside the
                     // Designer every page must have a validation page; otherwise the whole run
@@ -121,12 +120,12 @@ namespace CEActDocReview
             // treated as valid.
             if (settings.IsTrainingOnlyMode)
             {
-                foreach (var workflow in docProcess.CurrentExportDocuments)
+                foreach (var doc in docProcess.CurrentExportDocuments)
                 {
-                    if (!workflow.HasDocumentType(Guid.Parse("11111111-1111-1111-1111-111111111111"), docProcess.AssignableDocumentTypes))
+                    if (!doc.HasDocumentType(Guid.Parse("11111111-1111-1111-1111-111111111111"), docProcess.AssignableDocumentTypes))
                     {
-                        workflow.Media[0].IsMarkedforClassTrainer = true;
-                        workflow.IsDocReviewValid = true;
+                        doc.Media[0].IsMarkedforClassTrainer = true;
+                        doc.IsDocReviewValid = true;
                     }
                 }
             }
