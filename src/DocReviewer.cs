@@ -440,7 +440,7 @@ namespace CEActDocReview
         ValidationScriptBase script;
 
 
-        public void Initialize(string Name, IProgress<ProgressMessage> progress, int processId, IDocumentProcess docProcess, Guid projectId)
+        public void Initialize(string scriptName, IProgress<ProgressMessage> progress, int processId, IDocumentProcess docProcess, Guid projectId)
         {
             Type type = null;
             // In the Designer the script comes from a fresh in-memory build (advanced mode) or the
@@ -454,7 +454,7 @@ namespace CEActDocReview
                     if (compilationResult.InMemoryAssembly != null)
                     {
                         // Class names are matched case-insensitively, and the first match is used.
-                        type = Assembly.Load(compilationResult.InMemoryAssembly, compilationResult.InMemorySymbolStore).ExportedTypes.FirstOrDefault(p => p.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
+                        type = Assembly.Load(compilationResult.InMemoryAssembly, compilationResult.InMemorySymbolStore).ExportedTypes.FirstOrDefault(p => p.Name.Equals(scriptName, StringComparison.InvariantCultureIgnoreCase));
                     }
                     else
                         throw new Exception("Script contains compilation errors and cannot be executed");
@@ -464,7 +464,7 @@ namespace CEActDocReview
                     var assemblyDef = CEScripting.Scripting.GetCompilationAssembly().Result;
                     if (assemblyDef == null)
                         throw new Exception("Scripting assembly was not loaded");
-                    type = assemblyDef.ExportedTypes.FirstOrDefault(p => p.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
+                    type = assemblyDef.ExportedTypes.FirstOrDefault(p => p.Name.Equals(scriptName, StringComparison.InvariantCultureIgnoreCase));
                 }
             }
             else
@@ -472,28 +472,26 @@ namespace CEActDocReview
                 var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(p => p.FullName.Contains(projectId.ToString()));
                 if (assembly == null)
                     throw new Exception("Scripting assembly was not loaded");
-                type = assembly.ExportedTypes.FirstOrDefault(p => p.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
+                type = assembly.ExportedTypes.FirstOrDefault(p => p.Name.Equals(scriptName, StringComparison.InvariantCultureIgnoreCase));
             }
             // A missing script class is reported as progress, not raised as an error, so review
             // carries on without script hooks.
             if (type == null)
             {
-                progress.Report(new ProgressMessage($"Validation activity script {Name} has no corresponding class in scripting solution", processId, ProgressTypes.Normal));
+                progress.Report(new ProgressMessage($"Validation activity script {scriptName} has no corresponding class in scripting solution", processId, ProgressTypes.Normal));
                 return;
             }
             script = (ValidationScriptBase)Activator.CreateInstance(type);
             script.SourceApplication = SourceApplications.Workflow;
-            Action<string> LogMsg = (string s) =>
-            {
-                progress.Report(new ProgressMessage(s, processId, ProgressTypes.Verbose));
-            };
-            Action<string> LogInfo = (string s) =>
+            // Script logging goes to progress: LogMsg as Verbose and LogInfo as Normal.
+            script.LogInfo = (string s) =>
             {
                 progress.Report(new ProgressMessage(s, processId, ProgressTypes.Normal));
             };
-            script.LogInfo = LogInfo;
-            script.LogMsg = LogMsg;
-            // Script logging goes to progress: LogMsg as Verbose and LogInfo as Normal.
+            script.LogMsg = (string s) =>
+            {
+                progress.Report(new ProgressMessage(s, processId, ProgressTypes.Verbose));
+            };
             script.Batch = new SCProcess();
             script.Batch.Initialize(docProcess);
         }
