@@ -461,10 +461,10 @@ namespace CEActDocReview
                 }
                 else
                 {
-                    var assemblyDef = CEScripting.Scripting.GetCompilationAssembly().Result;
-                    if (assemblyDef == null)
+                    var assembly = CEScripting.Scripting.GetCompilationAssembly().Result;
+                    if (assembly == null)
                         throw new Exception("Scripting assembly was not loaded");
-                    type = assemblyDef.ExportedTypes.FirstOrDefault(p => p.Name.Equals(scriptName, StringComparison.InvariantCultureIgnoreCase));
+                    type = assembly.ExportedTypes.FirstOrDefault(p => p.Name.Equals(scriptName, StringComparison.InvariantCultureIgnoreCase));
                 }
             }
             else
