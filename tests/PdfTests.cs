@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace CEActDocReview.Tests;
 
-/// <summary>Jobs 7-9: cutting, pasting, splitting and merging a document's PDF pages.</summary>
+/// <summary>Cutting, pasting, splitting and merging a document's PDF pages.</summary>
 public sealed class PdfTests : IDisposable
 {
     readonly string folder = Directory.CreateTempSubdirectory().FullName;

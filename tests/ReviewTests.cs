@@ -12,7 +12,7 @@ using System.Threading;
 
 namespace CEActDocReview.Tests;
 
-/// <summary>Jobs 1-4 and 6: DocReviewer.Execute with the project's validation scripts.</summary>
+/// <summary>DocReviewer.Execute with the project's validation scripts.</summary>
 public sealed class ReviewTests : IDisposable
 {
     const string HookScript = """

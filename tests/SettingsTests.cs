@@ -9,7 +9,7 @@ using System.Xml;
 
 namespace CEActDocReview.Tests;
 
-/// <summary>Jobs 10-12: a profile saved and loaded as XML, its script, and a field's locator.</summary>
+/// <summary>A profile saved and loaded as XML, its script, and a field's locator.</summary>
 public class SettingsTests
 {
     [Fact]

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace CEActDocReview.Tests;
 
-/// <summary>Job 5: the document rules of DocReviewSettings.ValidateDoc.</summary>
+/// <summary>The document rules of DocReviewSettings.ValidateDoc.</summary>
 public class ValidateDocTests
 {
     static DocReviewSettings Profile(bool isConfirm = false, int maxPages = 3) => new()
